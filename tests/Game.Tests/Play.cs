@@ -50,6 +50,6 @@ namespace Game.Tests
             return File.ReadAllLines(files[0]);
         }
 
-        public void Dispose() => Directory.Delete(Path.GetDirectoryName(dataDir), true);
+        public virtual void Dispose() => Directory.Delete(Path.GetDirectoryName(dataDir), true);
     }
 }
