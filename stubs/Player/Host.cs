@@ -86,6 +86,7 @@ namespace Player
             var go = t.gameObject;
             var parts = go.components.Select(Detail).Where(d => d != null).ToList();
             if (go.transform.position.magnitude > 1e-3f) parts.Add("at " + go.transform.position);
+            if (go.transform.eulerAngles.magnitude > 1e-2f) parts.Add("turned " + go.transform.eulerAngles);
             lines.AppendLine(new string(' ', depth * 2) + go.name + (parts.Count > 0 ? "  " + string.Join("  ", parts) : ""));
             foreach (Transform child in t)
                 if (child.gameObject.activeSelf) Describe(child, depth + 1, lines);
