@@ -127,8 +127,9 @@ namespace Player
                 case "wait": Wait(float.Parse(Arg(1), CultureInfo.InvariantCulture)); break;
                 case "show": Show(); break;
                 case "load": Load(Arg(1)); break;
+                case "example": Examples.Run(); break;
                 case "quit": return false;
-                default: Console.WriteLine("commands: click NAME, enter NAME, exit NAME, type NAME TEXT, wait SECONDS, show, load SCENE, quit"); break;
+                default: Console.WriteLine("commands: click NAME, enter NAME, exit NAME, type NAME TEXT, wait SECONDS, show, load SCENE, example, quit"); break;
             }
             return !PlayerLoop.QuitRequested;
         }
