@@ -88,7 +88,6 @@ namespace UnityEngine
     {
         public string name;
         public float length;
-        public bool IsName(string stateName) => name == stateName;
     }
 
     public class StateMachineBehaviour
@@ -105,7 +104,7 @@ namespace UnityEngine
         public float time;
     }
 
-    /// <summary>Host side: one state with its clip length and events.</summary>
+    /// <summary>Host side: one state with its clip length and events, in time order.</summary>
     public class AnimatorState
     {
         public string name;
@@ -164,9 +163,8 @@ namespace UnityEngine
             var current = state;
             foreach (var b in current.behaviours) b.OnStateUpdate(this, Info, 0);
             stateTime += dt * speed;
-            var events = current.events.OrderBy(e => e.time).ToList();
-            while (state == current && nextEvent < events.Count && events[nextEvent].time <= stateTime + 1e-5f)
-                Send(events[nextEvent++]);
+            while (state == current && nextEvent < current.events.Count && current.events[nextEvent].time <= stateTime + 1e-5f)
+                Send(current.events[nextEvent++]);
             if (state == current && stateTime >= current.length)
             {
                 if (current.next != null) Enter(current.next);

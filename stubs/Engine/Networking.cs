@@ -71,7 +71,7 @@ namespace UnityEngine.Networking
                 result = Result.ConnectionError;
                 error = "Cannot connect to destination host (" + e.Message + ")";
             }
-            return new UnityWebRequestAsyncOperation { isDone = true };
+            return new UnityWebRequestAsyncOperation();
         }
 
         public void Dispose() => message.Dispose();

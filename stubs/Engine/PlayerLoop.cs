@@ -127,50 +127,24 @@ namespace UnityEngine
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
-            var co = new Coroutine { owner = owner };
-            co.stack.Push(routine);
+            var co = new Coroutine { owner = owner, routine = routine, lastFrame = -1 };
             coroutines.Add(co);
-            co.lastFrame = -1;
             Resume(co);
             return co;
         }
 
         static void Resume(Coroutine co)
         {
-            if (co.done) { coroutines.Remove(co); return; }
-            if (co.owner.destroyed || !co.owner.gameObject.activeInHierarchy) { Finish(co); return; }
+            if (co.owner.destroyed || !co.owner.gameObject.activeInHierarchy) { coroutines.Remove(co); return; }
             if (co.lastFrame == frameCount) return;
-            switch (co.waitingOn)
-            {
-                case WaitForSeconds _:
-                    co.waitLeft -= Time.deltaTime;
-                    if (co.waitLeft > 1e-5) return;
-                    break;
-                case AsyncOperation op when !op.isDone:
-                case Coroutine inner when !inner.done:
-                    return;
-            }
-            co.waitingOn = null;
-            while (co.stack.Count > 0)
-            {
-                var top = co.stack.Peek();
-                bool moved = false;
-                Guard(() => moved = top.MoveNext());
-                if (!moved) { co.stack.Pop(); continue; }
-                var current = top.Current;
-                if (current is IEnumerator nested) { co.stack.Push(nested); continue; }
-                co.waitingOn = current;
-                if (current is WaitForSeconds w) co.waitLeft = w.seconds;
-                co.lastFrame = frameCount;
-                return;
-            }
-            Finish(co);
-        }
-
-        static void Finish(Coroutine co)
-        {
-            co.done = true;
-            coroutines.Remove(co);
+            co.waitLeft -= Time.deltaTime;
+            if (co.waitLeft > 1e-5) return;
+            bool moved = false;
+            Guard(() => moved = co.routine.MoveNext());
+            if (!moved) { coroutines.Remove(co); return; }
+            // null waits a frame, WaitForSeconds scaled time; a web request is done when sent.
+            co.waitLeft = co.routine.Current is WaitForSeconds w ? w.seconds : 0;
+            co.lastFrame = frameCount;
         }
     }
 
