@@ -70,15 +70,17 @@ namespace Sea
         }
 
         /// <summary>
-        /// Turns 90 degrees left (0) or right (1) along a quarter circle of the given length, then
-        /// tells the director which way it turned.
+        /// Turns 90 degrees left (0) or right (1) and ends on the new lane's centre line, then tells
+        /// the director which way it turned. The boat waits 0.275 chip before the corner's centre
+        /// (distance is a quarter chip), so it moves that far along the old heading and the radius
+        /// of a quarter circle of length distance to the turning side.
         /// </summary>
         public void RotateLR(int rotDirection, float distance)
         {
             float sign = SIGNS[rotDirection];
             // 四分円の半径：弧の長さ × 2 / π
             float radius = distance * 2f / Mathf.PI;
-            Vector3 target = boats.transform.position + radius * transform.forward.normalized + sign * radius * transform.right.normalized;
+            Vector3 target = boats.transform.position + 1.1f * distance * transform.forward.normalized + sign * radius * transform.right.normalized;
 
             Sequence sequence = DOTween.Sequence();
             sequence.Append(

@@ -19,6 +19,9 @@ namespace Game.Tests
                 return (t.position, (int)chip.inDirection, (int)chip.outDirection);
             }).ToArray();
 
+        /// <summary>One chip toward direction 0 to 3 (N, E, W, S).</summary>
+        static readonly Vector3[] Steps = { new Vector3(0, 0, 10), new Vector3(10, 0, 0), new Vector3(-10, 0, 0), new Vector3(0, 0, -10) };
+
         static void Until(Func<bool> done, float seconds = 20)
         {
             for (float t = 0; t < seconds && !done(); t += 0.1f) Run("wait 0.1");
@@ -46,12 +49,16 @@ namespace Game.Tests
             StartMaze(scene, 3);
             var route = Route(scene);
             Assert.Equal($"のこり\n{route.Length}回", Text("RemainingNumOfCornerText"));
+            var mover = Find(scene == "Sea" ? "Boats" : "Avatars").transform;
             foreach (var chip in route)
             {
                 Until(() => Find("L_Button") != null || Find("ClearPanel") != null);
+                // The buttons show with the mover on the lane into the corner, 0.275 chip (Sea) or 0.1 chip (School) before its centre.
+                Assert.InRange((mover.position - chip.position - (scene == "Sea" ? 0.275f : 0.1f) * Steps[chip.inDirection]).magnitude, 0f, 0.5f);
                 Turn(chip.outDirection);
             }
             Until(() => Find("ClearPanel") != null);
+            Assert.InRange((mover.position - Find(scene == "Sea" ? "Island" : "RestRooms").transform.position).magnitude, 0f, 3f);
             Assert.True(Printed("SE SE/CheersAndApplause"));
             Assert.NotNull(Find("ConfettiParticles"));
             if (scene == "School") Assert.Equal("CuteEmote", Find("Friend").GetComponent<Animator>().CurrentState);
@@ -92,7 +99,6 @@ namespace Game.Tests
         public void The_maze_stays_on_the_lattice_fills_each_cell_once_and_its_chips_join(string scene)
         {
             var exits = new[,] { { 1, 2 }, { 3, 0 }, { 0, 3 }, { 2, 1 } };
-            var steps = new[] { new Vector3(0, 0, 10), new Vector3(10, 0, 0), new Vector3(-10, 0, 0), new Vector3(0, 0, -10) };
             for (int seed = 1; seed <= 30; seed++)
             {
                 Start(scene, seed);
@@ -103,7 +109,7 @@ namespace Game.Tests
                 for (int i = 1; i < route.Length; i++)
                 {
                     int exit = exits[route[i - 1].inDirection, route[i - 1].outDirection];
-                    Assert.Equal(route[i - 1].position + steps[exit], route[i].position);
+                    Assert.Equal(route[i - 1].position + Steps[exit], route[i].position);
                     Assert.Equal(3 - exit, route[i].inDirection);
                 }
             }
