@@ -271,11 +271,14 @@ namespace Challenge3L
         /// <param name="gameObject">クリックした矢印</param>
         public void PointerDown(GameObject gameObject)
         {
+            // タイマーが動いている（問題の表示から最初のクリックまで）ときだけ解答を受け付ける
+            if (!isTimer) return;
+
             // 解答までの時間取得
             logs.Add(elapsedTime.ToString());
 
-            // Stopping the timer here freezes the response time that was just logged. A second
-            // click would log a further row with a time of 0.
+            // Stopping the timer here freezes the response time that was just logged and ends the
+            // answering.
             isTimer = false; // ストップウォッチを止める
             elapsedTime = 0.0f; // 経過時間を0にする
 

@@ -236,6 +236,9 @@ namespace Challenge3R
         /// <param name="gameObject"> 制御したいオブジェクト </param>
         public void PointerDown(GameObject gameObject)
         {
+            // タイマーが動いている（問題の表示から最初のクリックまで）ときだけ解答を受け付ける
+            if (!isTimer) return;
+
             // 時間の格納
             logs.Add(elapsedTime.ToString());
 

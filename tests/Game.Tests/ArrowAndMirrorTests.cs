@@ -51,6 +51,20 @@ namespace Game.Tests
             Assert.StartsWith("Challenge3", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         }
 
+        [Theory]
+        [InlineData("Challenge3L", "LeftArrow", "RightArrow")]
+        [InlineData("Challenge3R", "RightArrow", "LeftArrow")]
+        public void A_second_click_before_the_arrows_hide_is_not_taken(string scene, string arrow, string other)
+        {
+            Start(scene);
+            Run("wait 4.6", "click " + arrow, "wait 0.2", "click " + other, "wait 7");
+            Assert.NotNull(Find("ClearPanel"));
+            Assert.Null(Find("FailtPanel"));
+            var log = Log("Stage1", scene);
+            Assert.Equal(2, log.Length);
+            Assert.Equal(6, log[1].Split(',').Length);
+        }
+
         /// <summary>Answers the reference avatar's raised hand, right or wrong.</summary>
         static void Answer(bool right)
         {
