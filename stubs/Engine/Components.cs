@@ -17,9 +17,9 @@ namespace UnityEngine
     {
         Material ownMaterial;
         public bool enabled { get; set; } = true;
-        public Material material { get => ownMaterial ??= new Material(); set => ownMaterial = value; }
+        public Material material => ownMaterial ??= new Material();
         /// <summary>Host side: the mesh's box in the object's own space.</summary>
-        public Bounds localBounds { get; set; } = new Bounds(Vector3.zero, Vector3.one);
+        public Bounds localBounds { get; } = new Bounds(Vector3.zero, Vector3.one);
 
         /// <summary>World-space box of the mesh, from the object's transform.</summary>
         public Bounds bounds

@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace GalriDex
 {
-    public enum CharacterState { Idle, Walk, Run, Sprint, Jump, Crouch, Roll, Slide }
+    public enum CharacterState { Idle, Walk }
 
     public class BasicMotionsCharacterController : MonoBehaviour
     {

@@ -162,7 +162,7 @@ namespace UnityEngine
         public static void LogError(object message) => PlayerLoop.Print("[Error] " + message);
     }
 
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+    public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork }
 
     public static class Application
     {
@@ -212,10 +212,11 @@ namespace UnityEngine
         }
     }
 
+    // Challenge1's "using UnityEngine.Serialization;" needs the namespace to hold a type; nothing
+    // uses the attribute itself.
     namespace Serialization
     {
-        [AttributeUsage(AttributeTargets.Field)]
-        public class FormerlySerializedAsAttribute : Attribute { public FormerlySerializedAsAttribute(string oldName) { } }
+        public class FormerlySerializedAsAttribute : Attribute { }
     }
 }
 
@@ -226,7 +227,7 @@ namespace UnityEngine.SceneManagement
         public string name { get; internal set; }
     }
 
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     public static class SceneManager
     {

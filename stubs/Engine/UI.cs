@@ -38,7 +38,6 @@ namespace UnityEngine.EventSystems
     public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
     public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
     public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
-    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
 }
 
 namespace UnityEngine.UI
@@ -48,7 +47,7 @@ namespace UnityEngine.UI
         public bool interactable { get; set; } = true;
     }
 
-    public class Button : Selectable, IPointerClickHandler
+    public class Button : Selectable
     {
         public Events.UnityEvent onClick { get; } = new Events.UnityEvent();
 
@@ -61,9 +60,8 @@ namespace UnityEngine.UI
     public class Slider : Selectable
     {
         float current;
-        public float minValue { get; set; }
         public float maxValue { get; set; } = 1f;
-        public float value { get => current; set => current = System.Math.Clamp(value, minValue, maxValue); }
+        public float value { get => current; set => current = System.Math.Clamp(value, 0f, maxValue); }
     }
 
     public class Graphic : MonoBehaviour

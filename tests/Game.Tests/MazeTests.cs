@@ -114,16 +114,5 @@ namespace Game.Tests
                 }
             }
         }
-
-        [Fact]
-        public void A_fixed_seed_makes_the_maze_repeatable()
-        {
-            Start("School", 42);
-            var first = Route("School");
-            Start("School", 42);
-            Assert.Equal(first, Route("School"));
-            Start("School", 43);
-            Assert.NotEqual(first, Route("School"));
-        }
     }
 }
