@@ -331,9 +331,9 @@ namespace Challenge3L
                     // ジャンプと同時にY軸でー90度回転する
                     avatar.transform.DORotate(
                         new Vector3(
-                            startTransform.rotation.x,
-                            startTransform.rotation.y - 90.0f,
-                            startTransform.rotation.z
+                            startTransform.eulerAngles.x,
+                            startTransform.eulerAngles.y - 90.0f,
+                            startTransform.eulerAngles.z
                         ),
                         2.5f
                     ).SetEase(Ease.InOutCubic);
@@ -393,9 +393,9 @@ namespace Challenge3L
                     // 下落と同時にY軸で+90度回転する
                     avatar.transform.DORotate(
                         new Vector3(
-                            startTransform.rotation.x,
-                            startTransform.rotation.y + 90.0f,
-                            startTransform.rotation.z
+                            startTransform.eulerAngles.x,
+                            startTransform.eulerAngles.y + 90.0f,
+                            startTransform.eulerAngles.z
                         ),
                         2.5f
                     ).SetEase(Ease.InOutCubic); // アバターを右に回転

@@ -293,7 +293,7 @@ namespace Challenge3R
                     });
 
                     // アバターを90度回転させる
-                    avatar.transform.DORotate(new Vector3(startTransform.rotation.x, startTransform.rotation.y + 90, startTransform.rotation.z), 2.5f, RotateMode.Fast).SetEase(Ease.InOutCubic);
+                    avatar.transform.DORotate(new Vector3(startTransform.eulerAngles.x, startTransform.eulerAngles.y + 90, startTransform.eulerAngles.z), 2.5f, RotateMode.Fast).SetEase(Ease.InOutCubic);
 
                     // 2.5秒後に処理
                     DOVirtual.DelayedCall(2.5f, () =>
@@ -349,7 +349,7 @@ namespace Challenge3R
                     });
 
                     // アバターを90度回転させる
-                    avatar.transform.DORotate(new Vector3(startTransform.rotation.x, startTransform.rotation.y - 90, startTransform.rotation.z), 2.5f, RotateMode.Fast).SetEase(Ease.InOutCubic);
+                    avatar.transform.DORotate(new Vector3(startTransform.eulerAngles.x, startTransform.eulerAngles.y - 90, startTransform.eulerAngles.z), 2.5f, RotateMode.Fast).SetEase(Ease.InOutCubic);
                 }, false);
             }
 

@@ -327,7 +327,7 @@ namespace Stage2
                                 // The reference avatar turns 180 degrees over 1 second so its hand
                                 // side can be compared with the player's. The 1.5 second delay
                                 // below lets the turn finish before judging.
-                                refAvatar.transform.DORotate(new Vector3(refAvatarStartTransform.rotation.x, refAvatarStartTransform.rotation.y + 180, refAvatarStartTransform.rotation.z), 1f, RotateMode.LocalAxisAdd).SetEase(Ease.InOutCubic);
+                                refAvatar.transform.DORotate(new Vector3(0, 180, 0), 1f, RotateMode.LocalAxisAdd).SetEase(Ease.InOutCubic);
 
                                 DOVirtual.DelayedCall(1.5f, () => {
 
@@ -349,7 +349,7 @@ namespace Stage2
                                     // The turn is undone quickly, over 0.1 seconds, by rotating
                                     // -180, so the next question starts from the facing pose.
                                     ownAvatarController.DownHand_L();
-                                    refAvatar.transform.DORotate(new Vector3(refAvatarStartTransform.rotation.x, refAvatarStartTransform.rotation.y - 180, refAvatarStartTransform.rotation.z), 0.1f, RotateMode.LocalAxisAdd).SetEase(Ease.InOutCubic);
+                                    refAvatar.transform.DORotate(new Vector3(0, -180, 0), 0.1f, RotateMode.LocalAxisAdd).SetEase(Ease.InOutCubic);
                                 });
 
                                 break;
@@ -359,7 +359,7 @@ namespace Stage2
 
                                 // Mirror of the Left case. It rotates -180 and undoes it with +180
                                 // afterwards.
-                                refAvatar.transform.DORotate(new Vector3(refAvatarStartTransform.rotation.x, refAvatarStartTransform.rotation.y - 180, refAvatarStartTransform.rotation.z), 1f, RotateMode.LocalAxisAdd).SetEase(Ease.InOutCubic);
+                                refAvatar.transform.DORotate(new Vector3(0, -180, 0), 1f, RotateMode.LocalAxisAdd).SetEase(Ease.InOutCubic);
 
                                 DOVirtual.DelayedCall(1.5f, () => {
 
@@ -376,7 +376,7 @@ namespace Stage2
                                     SaveLogs();
 
                                     ownAvatarController.DownHand_R();
-                                    refAvatar.transform.DORotate(new Vector3(refAvatarStartTransform.rotation.x, refAvatarStartTransform.rotation.y + 180, refAvatarStartTransform.rotation.z), 0.1f, RotateMode.LocalAxisAdd).SetEase(Ease.InOutCubic);
+                                    refAvatar.transform.DORotate(new Vector3(0, 180, 0), 0.1f, RotateMode.LocalAxisAdd).SetEase(Ease.InOutCubic);
                                 });
                                 break;
 

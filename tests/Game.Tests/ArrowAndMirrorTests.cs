@@ -10,11 +10,13 @@ namespace Game.Tests
         static Color ArrowColor(string name) => Find(name).GetComponent<Renderer>().material.color;
 
         [Theory]
-        [InlineData("Challenge3L", "LeftArrow", "Left", 270f)]
-        [InlineData("Challenge3R", "RightArrow", "Right", 90f)]
+        [InlineData("Challenge3L", "LeftArrow", "Left", 300f)]
+        [InlineData("Challenge3R", "RightArrow", "Right", 120f)]
         public void The_correct_arrow_jumps_opens_the_chest_and_clears(string scene, string arrow, string side, float heading)
         {
             Start(scene);
+            // The avatar starts turned 30 degrees; the answer turns it 90 degrees from there.
+            Find("Avatar").transform.rotation = Quaternion.Euler(0, 30, 0);
             Run("wait 3.1");
             Assert.NotNull(Find("StartText"));
             Run("wait 1.5");
@@ -41,11 +43,12 @@ namespace Game.Tests
         public void The_wrong_arrow_falls_and_fails()
         {
             Start("Challenge3L");
+            Find("Avatar").transform.rotation = Quaternion.Euler(0, 30, 0);
             Run("wait 4.6", "click RightArrow", "wait 3.6");
             Assert.NotNull(Find("FailtPanel"));
             Assert.Null(Find("ClearPanel"));
             Assert.False(Printed("SE SE/OpenTheTreasureChest"));
-            Assert.Equal(90f, Find("Avatar").transform.eulerAngles.y, 1);
+            Assert.Equal(120f, Find("Avatar").transform.eulerAngles.y, 1);
             Assert.EndsWith("Right,Incorrect", Log("Stage1", "Challenge3L")[1]);
             Run("click RetryButton", "wait 1.1");
             Assert.StartsWith("Challenge3", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
