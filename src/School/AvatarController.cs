@@ -134,8 +134,8 @@ namespace School
 
         /// <summary>
         /// Turns 1 degree per slice while moving forward, over about 90 slices. For example, a
-        /// duration of 1.8 gives 0.02 s and distance/90 of movement per slice, which traces the
-        /// arc.
+        /// duration of 0.8 gives 0.8/90 s and distance * 0.8/90 of movement per slice, so the arc
+        /// is distance * duration long.
         /// </summary>
         private System.Collections.IEnumerator Cornering(float sign, float distance, float duration)
         {
@@ -190,7 +190,7 @@ namespace School
 
             // The steps can overshoot or stop short by about a degree, so the yaw is snapped to
             // the exact target at the end.
-            transform.rotation = Quaternion.Euler(transform.rotation.x, targetDegree, transform.rotation.z);
+            transform.rotation = Quaternion.Euler(transform.rotation.eulerAngles.x, targetDegree, transform.rotation.eulerAngles.z);
             gameDirector.OnMoveAfterCorner(rotDirection);
         }
     }

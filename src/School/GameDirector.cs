@@ -290,8 +290,8 @@ namespace School
                 arrowRenderer.enabled = t >= ARROW_BLINK_INTERVAL / 2f;
             }
 
-            // While the map panel is open and the timer runs, time is added twice per frame.
-            if(isTimer) elapsedTime += Time.deltaTime;
+            // While the map panel is open, the blink above already counts the time.
+            else if(isTimer) elapsedTime += Time.deltaTime;
         }
 
         private void HideAllPanels()

@@ -279,10 +279,9 @@ namespace Sea
 
             }
             //Arrow押した時から左右の選択を押すまでの時間を計測
-            if (isTimer)
+            else if (isTimer)
             {
-                // While the map is open and a pick is pending, both branches add deltaTime, so the
-                // time counts double in that overlap.
+                // While the map is open, the blink above already counts the time.
                 elapsedTime += Time.deltaTime;
             }
         }
@@ -475,8 +474,8 @@ namespace Sea
 
         void WheelRotation(int rotDirection)
         {
-            // Reads the quaternion's z component, not an angle in degrees.
-            float rotationZ = wheel.rotation.z;
+            // The wheel's local z angle in degrees, the frame that DOLocalRotate turns in.
+            float rotationZ = wheel.localRotation.eulerAngles.z;
             switch (rotDirection)
             {
                 case 0x00:
