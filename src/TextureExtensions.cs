@@ -22,6 +22,7 @@ public static class TextureExtensions
         texture2d.ReadPixels(rect, 0, 0);
         texture2d.Apply();
         RenderTexture.active = previous;
+        renderTexture.Release();
         return texture2d;
     }
 
@@ -68,6 +69,8 @@ public static class TextureExtensions
         destTexture.Apply();
         //読み込みを終えたらRenderTextureのアクティブ化を解除
         RenderTexture.active = currentRenderTexture;
+        //RenderTextureを解放
+        renderTexture.Release();
 
         return destTexture;
     }

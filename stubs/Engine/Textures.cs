@@ -66,6 +66,9 @@ namespace UnityEngine
     {
         public static RenderTexture active { get; set; }
         public RenderTexture(int width, int height, int depth) : base(width, height) { }
+
+        /// <summary>Lets the pixels go: the texture keeps its size and reads blank afterwards.</summary>
+        public void Release() => data = new Color32[width * height];
     }
 
     public static class Graphics
