@@ -51,13 +51,13 @@ namespace Challenge1
         /// <summary>
         /// 左手ストップする
         /// </summary>
-        public void BackHand_R() =>
+        public void BackHand_L() =>
             raiseHand_L.SetBool("isRaiseHand_L", false);
 
         /// <summary>
         /// 右手ストップする
         /// </summary>
-        public void BackHand_L() =>
+        public void BackHand_R() =>
             raiseHand_R.SetBool("isRaiseHand_R", false);
 
         /// <summary>
@@ -66,9 +66,8 @@ namespace Challenge1
         public void ContinuesRaiseHand_L()
         {
             RaiseHand_L();
-            // The arm is lowered after DELAY_TIME of scaled time. BackHand_R clears the left-hand
-            // flag, despite its name.
-            DOVirtual.DelayedCall(delay: DELAY_TIME, () => { BackHand_R(); }, ignoreTimeScale: false);
+            // The arm is lowered after DELAY_TIME of scaled time.
+            DOVirtual.DelayedCall(delay: DELAY_TIME, () => { BackHand_L(); }, ignoreTimeScale: false);
         }
 
         /// <summary>
@@ -77,8 +76,7 @@ namespace Challenge1
         public void ContinuesRaiseHand_R()
         {
             RaiseHand_R();
-            // BackHand_L clears the right-hand flag, despite its name.
-            DOVirtual.DelayedCall(delay: DELAY_TIME, () => { BackHand_L(); }, ignoreTimeScale: false);
+            DOVirtual.DelayedCall(delay: DELAY_TIME, () => { BackHand_R(); }, ignoreTimeScale: false);
         }
     }
 }

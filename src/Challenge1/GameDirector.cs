@@ -324,15 +324,14 @@ namespace Challenge1
                     checkLPanel.SetActive(false);
                     checkRPanel.SetActive(false);
 
-                    // Lowers the opposite side from the one RaiseHand used; the avatar's sides are
-                    // treated as mirrored here.
+                    // Lowers the hand that the CheckButton case raised.
                     if (lrSign == 0)
                     {
-                        avatarController.BackHand_R();
+                        avatarController.BackHand_L();
                     }
                     else
                     {
-                        avatarController.BackHand_L();
+                        avatarController.BackHand_R();
                     }
 
                     // The next question is skipped on the last answer; CheckEnd then starts the
