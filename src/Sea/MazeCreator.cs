@@ -119,10 +119,10 @@ namespace Sea
             int latticeNumber = 0;
             // latticeSizes[0] is the width (cells per line) and latticeSizes[1] the height. With
             // sizes {3, 2} the lines are [0,1,2] and [3,4,5].
-            for (int latticeCol = 0; latticeCol < latticeSizes[1]; latticeCol++)
+            for (int latticeRow = 0; latticeRow < latticeSizes[1]; latticeRow++)
             {
                 List<int> latticeLine = new();
-                for (int latticeRow = 0; latticeRow < latticeSizes[0]; latticeRow++)
+                for (int latticeCol = 0; latticeCol < latticeSizes[0]; latticeCol++)
                 {
                     latticeLine.Add(latticeNumber);
                     latticeNumber++;
@@ -140,13 +140,13 @@ namespace Sea
         private void GetLatticeIndexes()
         {
             int latticeNumber = 0;
-            for (int latticeCol = 0; latticeCol < latticeSizes[1]; latticeCol++)
+            for (int latticeRow = 0; latticeRow < latticeSizes[1]; latticeRow++)
             {
-                for (int latticeRow = 0; latticeRow < latticeSizes[0]; latticeRow++)
+                for (int latticeCol = 0; latticeCol < latticeSizes[0]; latticeCol++)
                 {
                     // Stored as {line, position in line}; MapMakeStep reads [1] as the column and
                     // [0] as the row.
-                    latticeIndexes[latticeNumber] = new int[] { latticeCol, latticeRow };
+                    latticeIndexes[latticeNumber] = new int[] { latticeRow, latticeCol };
                     latticeNumber++;
                 }
             }
@@ -155,9 +155,9 @@ namespace Sea
         /// <summary>格子の埋まり具合を管理</summary>
         private void SetLatticeFellings()
         {
-            for (int latticeCol = 0; latticeCol < latticeSizes[1]; latticeCol++)
+            for (int latticeRow = 0; latticeRow < latticeSizes[1]; latticeRow++)
             {
-                for (int latticeRow = 0; latticeRow < latticeSizes[0]; latticeRow++)
+                for (int latticeCol = 0; latticeCol < latticeSizes[0]; latticeCol++)
                 {
                     latticeFillings.Add(false);
                 }
@@ -167,42 +167,42 @@ namespace Sea
         /// <summary>格子の座標を取得</summary>
         private void GetLatticeCoords()
         {
-            float row;
+            float startX;
             // Centers the grid on the origin. An odd width of 5 starts at -2 * size; an even width
             // of 4 starts at -1.5 * size, so the cells sit half a tile off zero.
             if (latticeSizes[0] % 2 == 1)
             {
-                row = -1f * (latticeSizes[0] / 2) * mapChipSize;
+                startX = -1f * (latticeSizes[0] / 2) * mapChipSize;
             }
             else
             {
-                row = (-1f * (latticeSizes[0] / 2) + 0.5f) * mapChipSize;
+                startX = (-1f * (latticeSizes[0] / 2) + 0.5f) * mapChipSize;
             }
 
-            float col;
+            float startZ;
             if (latticeSizes[1] % 2 == 1)
             {
-                col = -1f * (latticeSizes[1] / 2) * mapChipSize;
+                startZ = -1f * (latticeSizes[1] / 2) * mapChipSize;
             }
             else
             {
-                col = (-1f * (latticeSizes[1] / 2) + 0.5f) * mapChipSize;
+                startZ = (-1f * (latticeSizes[1] / 2) + 0.5f) * mapChipSize;
             }
 
-            float tmpCol = col;
+            float tmpZ = startZ;
 
-            for (int latticeCol = 0; latticeCol < latticeSizes[1]; latticeCol++)
+            for (int latticeRow = 0; latticeRow < latticeSizes[1]; latticeRow++)
             {
-                float tmpRow = row;
-                for (int latticeRow = 0; latticeRow < latticeSizes[0]; latticeRow++)
+                float tmpX = startX;
+                for (int latticeCol = 0; latticeCol < latticeSizes[0]; latticeCol++)
                 {
                     // Coordinates are appended in cell-number order, so latticeCoords[n] is the
                     // {x, z} center of cell n.
-                    latticeCoords.Add(new float[] { tmpRow, tmpCol });
+                    latticeCoords.Add(new float[] { tmpX, tmpZ });
 
-                    tmpRow += mapChipSize;
+                    tmpX += mapChipSize;
                 }
-                tmpCol += mapChipSize;
+                tmpZ += mapChipSize;
             }
         }
 
@@ -219,7 +219,7 @@ namespace Sea
             // the loop before it runs one past the corner.
             int tmpOutlineLatticeNumber = 0;
             // 外周の格子の座標
-            for (int ontlineLatticeRow = 0; ontlineLatticeRow < latticeSizes[0]; ontlineLatticeRow++)
+            for (int outlineLatticeCol = 0; outlineLatticeCol < latticeSizes[0]; outlineLatticeCol++)
             {
                 outlineLatticeLine.Add(tmpOutlineLatticeNumber);
                 tmpOutlineLatticeNumber++;
@@ -228,7 +228,7 @@ namespace Sea
 
             outlineLatticeLine = new();
             tmpOutlineLatticeNumber--;
-            for (int ontlineLatticeCol = 0; ontlineLatticeCol < latticeSizes[1]; ontlineLatticeCol++)
+            for (int outlineLatticeRow = 0; outlineLatticeRow < latticeSizes[1]; outlineLatticeRow++)
             {
                 outlineLatticeLine.Add(tmpOutlineLatticeNumber);
                 tmpOutlineLatticeNumber += latticeSizes[0];
@@ -237,7 +237,7 @@ namespace Sea
 
             outlineLatticeLine = new();
             tmpOutlineLatticeNumber -= latticeSizes[0];
-            for (int ontlineLatticeRow = 0; ontlineLatticeRow < latticeSizes[0]; ontlineLatticeRow++)
+            for (int outlineLatticeCol = 0; outlineLatticeCol < latticeSizes[0]; outlineLatticeCol++)
             {
                 outlineLatticeLine.Add(tmpOutlineLatticeNumber);
                 tmpOutlineLatticeNumber--;
@@ -246,7 +246,7 @@ namespace Sea
 
             outlineLatticeLine = new();
             tmpOutlineLatticeNumber++;
-            for (int ontlineLatticeCol = 0; ontlineLatticeCol < latticeSizes[1]; ontlineLatticeCol++)
+            for (int outlineLatticeRow = 0; outlineLatticeRow < latticeSizes[1]; outlineLatticeRow++)
             {
                 outlineLatticeLine.Add(tmpOutlineLatticeNumber);
                 tmpOutlineLatticeNumber -= latticeSizes[0];
@@ -408,8 +408,7 @@ namespace Sea
 
             int targetLatticeNumber = 0;
 
-            // The swapped names match latticeIndexes' {line, position} order. "Row" here indexes
-            // the lines and "Col" a cell inside a line.
+            // latticeIndexes holds {row, column}.
             int currentLatticeCol = latticeIndexes[currentLatticeNumber][1];
             int currentLatticeRow = latticeIndexes[currentLatticeNumber][0];
 
