@@ -32,14 +32,14 @@ public static class TextureExtensions
         Color32[] rpixels = result.GetPixels32(0);
         // This simplifies to 1 / targetWidth, the UV step per destination pixel; e.g. target width
         // 4 samples u = 0, 0.25, 0.5, 0.75.
-        float incX = (1.0f / (float)source.width) * ((float)source.width / (float)targetWidth);
-        float incY = (1.0f / (float)source.height) * ((float)source.height / (float)targetHeight);
+        float incX = (1.0f / source.width) * ((float)source.width / targetWidth);
+        float incY = (1.0f / source.height) * ((float)source.height / targetHeight);
         for (int px = 0; px < rpixels.Length; px++)
         {
             // px is a flat index: the column is px % targetWidth and the row is px / targetWidth,
             // with integer division before Floor.
             rpixels[px] = source.GetPixelBilinear(incX * ((float)px % targetWidth),
-                     incY * ((float)Mathf.Floor(px / targetWidth)));
+                     incY * Mathf.Floor(px / targetWidth));
         }
         result.SetPixels32(rpixels, 0);
         result.Apply();

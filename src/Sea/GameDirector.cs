@@ -496,8 +496,7 @@ namespace Sea
 
         public void OnButtonClicked(Button button)
         {
-            var btnName = button.name;
-            switch (btnName)
+            switch (button.name)
             {
                 case "ShowMapButton":
                     HideAllPanels();
