@@ -221,12 +221,12 @@ namespace Challenge2
             logFileName = string.Format("Challenge2_{0:yyyyMMdd_HHmmss}.csv", System.DateTime.Now);
 
             // 列名を記入
-            string[] s1 = { "QuestionNumber", "MaxNumOfQuestion", "Refference", "ResponseTime", "Answer", "Correctness" };
+            string[] header = { "QuestionNumber", "MaxNumOfQuestion", "Refference", "ResponseTime", "Answer", "Correctness" };
             // The header row is written first without the append flag. SaveLogs then appends one
             // row per answer.
             var csvManager = new CSVManager();
             var csvData = new List<string[]>();
-            csvData.Add(s1);
+            csvData.Add(header);
             csvManager.CSVWrite(csvData, folder + "/" + logFileName);
         }
 

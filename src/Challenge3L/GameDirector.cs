@@ -157,12 +157,12 @@ namespace Challenge3L
             logFileName = string.Format("Challenge3L_{0:yyyyMMdd_HHmmss}.csv", System.DateTime.Now);
 
             // 列名を記入
-            string[] s1 = { "QuestionNumber", "MaxNumOfQuestion", "Refference", "ResponseTime", "Answer", "Correctness" };
+            string[] header = { "QuestionNumber", "MaxNumOfQuestion", "Refference", "ResponseTime", "Answer", "Correctness" };
             // The header row is written without the append flag. SaveLogs later appends answer
             // rows to the same file.
             var csvManager = new CSVManager();
             var csvData = new List<string[]>();
-            csvData.Add(s1);
+            csvData.Add(header);
             csvManager.CSVWrite(csvData, folder + "/" + logFileName);
         }
 

@@ -100,8 +100,8 @@ namespace School
             if(string.IsNullOrEmpty(userName))
             {
                 userName = "名無しさん";
-                var csvName = userName + "_Sample";
-                logPath = Application.dataPath + "/../Log/" + csvName;
+                var folderName = userName + "_Sample";
+                logPath = Application.dataPath + "/../Log/" + folderName;
             }
 
             var stageDirectory = logPath + "/Stage3";
