@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Version display, update check and access log (jobs 2 to 4), with the version server on a free loopback port.</summary>
+    /// <summary>Version display, update check and access log, with the version server on a free loopback port.</summary>
     public class AppInfoTests : Play
     {
         readonly string serverDir = Path.Combine(Path.GetTempPath(), "version-server-" + Guid.NewGuid().ToString("N"));

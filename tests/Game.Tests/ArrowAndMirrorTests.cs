@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Challenge3L, Challenge3R and Stage2 (jobs 9 and 10).</summary>
+    /// <summary>Challenge3L, Challenge3R and Stage2.</summary>
     public class ArrowAndMirrorTests : Play
     {
         static Color ArrowColor(string name) => Find(name).GetComponent<Renderer>().material.color;

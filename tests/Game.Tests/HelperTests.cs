@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Dwell button, texture helpers, FixAspect, SurroundBoxCollider and the Basic Motions behaviours (jobs 14 to 18).</summary>
+    /// <summary>Dwell button, texture helpers, FixAspect, SurroundBoxCollider and the Basic Motions behaviours.</summary>
     public class HelperTests : Play
     {
         static int Pushes => PlayerLoop.Output.Count(l => l == "Dwell Button Pushed.");

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>School and Sea mazes (jobs 11 and 12) and the maze maker they rest on.</summary>
+    /// <summary>School and Sea mazes and the maze maker they rest on.</summary>
     public class MazeTests : Play
     {
         static string Container(string scene) => scene == "Sea" ? "RocksContainer" : "WallsContainer";

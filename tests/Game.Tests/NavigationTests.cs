@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Name entry, title hub, stage selection and the pause menu (jobs 1, 5, 6 and 13).</summary>
+    /// <summary>Name entry, title hub, stage selection and the pause menu.</summary>
     public class NavigationTests : Play
     {
         [Fact]

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    /// <summary>Challenge1 and Challenge2 (jobs 7 and 8).</summary>
+    /// <summary>Challenge1 and Challenge2.</summary>
     public class QuizTests : Play
     {
         /// <summary>Answers the question on screen, right or wrong; returns the button clicked.</summary>
