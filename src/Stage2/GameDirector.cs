@@ -83,7 +83,6 @@ namespace Stage2
 
         // 相手アバターのコントローラー
         private AvatarController refAvatarController;        
-        private Transform refAvatarStartTransform;// 相手アバターのRotationのスタート時の値
 
         // =0なら左、=1なら右
         private int lrSign;
@@ -144,7 +143,6 @@ namespace Stage2
 
             
             refAvatarController = refAvatar.GetComponent<AvatarController> ();
-            refAvatarStartTransform = refAvatar.transform;
 
             if (BGMManager.Instance.IsPlaying())
             {
